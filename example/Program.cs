@@ -42,6 +42,7 @@ internal static class Program
         Key key = RepoScannerPlugin.ConfigInstance.ActiveKey.Value;
         Console.WriteLine($"\n-- press {key} (offline)");
         Press(key);
+        float scanTime = Time.time;
         ScanPostProcess post = camera.GetComponent<ScanPostProcess>();
         Material wave = post.activeMaterials.FirstOrDefault();
         if (wave == null) return;
@@ -58,7 +59,7 @@ internal static class Program
         }
         Console.WriteLine($"   wave ended at t={Time.time:F2}s: headScanLineDistance reached {distance:F2}, material left the chain and destroyed: {wave == null}");
 
-        Console.WriteLine($"\n-- press {key} again inside ScanCooldown ({RepoScannerPlugin.ConfigInstance.ScanCooldown.Value} s)");
+        Console.WriteLine($"\n-- press {key} again, {Time.time - scanTime:F2} s after the scan (ScanCooldown = {RepoScannerPlugin.ConfigInstance.ScanCooldown.Value} s)");
         Press(key);
         Console.WriteLine("   waves running: " + post.activeMaterials.Count);
         while (Time.time < 12f) Step();

@@ -23,6 +23,7 @@ namespace RepoTerrainScanner
         public Material scanMaterial;
         private ScanPostProcess _postProcess;
         private bool _wasKeyPressed = false;
+        private float _nextScanTime = 0f;
         private static Harmony _harmony;
 
         private Dictionary<int, ActiveWave> _activeWaves = new Dictionary<int, ActiveWave>();
@@ -67,7 +68,8 @@ namespace RepoTerrainScanner
                 bool isPressed = keyControl.isPressed;
                 // Edge detection: holding the key fires one scan, and releasing and pressing again
                 // fires another.
-                if (isPressed && !_wasKeyPressed)
+                // A press inside ScanCooldown seconds of the last scan started here does nothing.
+                if (isPressed && !_wasKeyPressed && Time.time >= _nextScanTime)
                 {
                     // Recarrega a config em tempo real
                     RepoScannerPlugin.Instance.Config.Reload();
@@ -75,6 +77,7 @@ namespace RepoTerrainScanner
                     Vector3 origin = transform.position;
                     // Read after Reload so edits to the config file apply to this scan.
                     ScanSettingsData settings = ScanSettingsData.FromLocalConfig();
+                    _nextScanTime = Time.time + RepoScannerPlugin.ConfigInstance.ScanCooldown.Value;
                     // 0 offline, the same key that AnimateWaveAndDiscover compares against.
                     int localPlayerId = PhotonNetwork.InRoom ? PhotonNetwork.LocalPlayer.ActorNumber : 0;
 
@@ -152,6 +155,15 @@ namespace RepoTerrainScanner
             // Without a material no wave runs at all, neither the shader effect nor target
             // discovery.
             if (scanMaterial == null) return;
+
+            // The sonar plays for every wave that starts; another player's only with EnableRemotePlayerSound.
+            RepoConfig config = RepoScannerPlugin.ConfigInstance;
+            AudioClip clip = RepoScannerPlugin.Instance.ScanAudioClip;
+            bool isLocal = playerId == (PhotonNetwork.InRoom ? PhotonNetwork.LocalPlayer.ActorNumber : 0);
+            if (clip != null && config.EnableScanSound.Value && (isLocal || config.EnableRemotePlayerSound.Value))
+            {
+                AudioSource.PlayClipAtPoint(clip, origin, config.ScanSoundVolume.Value);
+            }
 
             if (_postProcess == null)
             {
