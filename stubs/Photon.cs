@@ -49,7 +49,7 @@ namespace Photon.Pun
 
         /// <summary>Set by the host to join or leave a room.</summary>
         public static bool InRoom { get; set; }
-        public static Player LocalPlayer { get; set; } = new Player { ActorNumber = 1 };
+        public static Player LocalPlayer { get; } = new Player { ActorNumber = 1 };
 
         /// <summary>Every event raised in a room, in order.</summary>
         public static readonly List<(byte code, object content, RaiseEventOptions options, SendOptions sendOptions)> Sent =

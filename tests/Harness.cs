@@ -1,8 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Photon.Pun;
-using RepoTerrainScanner;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -21,15 +22,16 @@ namespace RepoTerrainScanner.Tests
         private readonly TextWriter _console = Console.Out;
         private readonly string _cwd = Directory.GetCurrentDirectory();
         private readonly StringWriter _log = new StringWriter();
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "scanner-test-" + Guid.NewGuid());
 
         public Harness()
         {
             EngineHost.Reset();
             PhotonNetwork.InRoom = false;
             PhotonNetwork.Sent.Clear();
-            string dir = Path.Combine(Path.GetTempPath(), "scanner-test-" + Guid.NewGuid());
-            Directory.CreateDirectory(dir);
-            Directory.SetCurrentDirectory(dir);
+            PhotonNetwork.LocalPlayer.ActorNumber = 1;
+            Directory.CreateDirectory(_dir);
+            Directory.SetCurrentDirectory(_dir);
             Console.SetOut(_log);
         }
 
@@ -40,15 +42,63 @@ namespace RepoTerrainScanner.Tests
         /// <summary>Creates the plugin as BepInEx does, on a GameObject of its own.</summary>
         public RepoScannerPlugin StartPlugin() => new GameObject("BepInEx_Manager").AddComponent<RepoScannerPlugin>();
 
-        /// <summary>A level with a discovery UI and a main camera, reported loaded.</summary>
-        public Camera StartLevel()
+        public Camera StartLevel(params string[] settings) => StartLevel(true, settings);
+
+        /// <summary>
+        /// Starts the plugin and a level with a main camera (and the game's discovery UI), reported
+        /// loaded. Settings ("Key = value") are saved in the config file first, as a player would
+        /// edit it before starting the game.
+        /// </summary>
+        public Camera StartLevel(bool discover, params string[] settings)
         {
+            if (settings.Length > 0)
+            {
+                StartPlugin();
+                foreach (string setting in settings) Edit(setting.Split(" = ")[0], setting.Split(" = ")[1]);
+                EngineHost.Reset();
+            }
             StartPlugin();
-            new GameObject("ValuableDiscover").AddComponent<ValuableDiscover>();
+            if (discover) new GameObject("ValuableDiscover").AddComponent<ValuableDiscover>();
             var cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             SceneManager.LoadScene("Level");
             return cam;
         }
+
+        /// <summary>StartLevel with other bundle files beside the plugin (null: no file); the shipped ones are put back after.</summary>
+        public Camera StartLevelWithBundles(string scanwave, string scansound)
+        {
+            var bundles = new[] { ("scanwave.bundle", scanwave), ("scansound.bundle", scansound) };
+            var shipped = bundles.Select(b => File.ReadAllText(Path.Combine(PluginDir, b.Item1))).ToArray();
+            try
+            {
+                foreach ((string file, string text) in bundles)
+                {
+                    if (text == null) File.Delete(Path.Combine(PluginDir, file));
+                    else File.WriteAllText(Path.Combine(PluginDir, file), text);
+                }
+                return StartLevel();
+            }
+            finally
+            {
+                for (int i = 0; i < bundles.Length; i++) File.WriteAllText(Path.Combine(PluginDir, bundles[i].Item1), shipped[i]);
+            }
+        }
+
+        public static List<(PhysGrabObject target, ValuableDiscoverGraphic.State state, Color colorCorner, Color colorMiddle, float waitTime)> Shown =>
+            ValuableDiscover.instance.shown;
+
+        public static GameObject Place(string name, float z)
+        {
+            var go = new GameObject(name);
+            go.transform.position = new Vector3(0f, 0f, z);
+            return go;
+        }
+
+        /// <summary>A scan event's payload as another player sends it.</summary>
+        public static object[] Payload(Vector3 origin, Color head, float maxDistance, float duration) => new object[]
+        {
+            origin.x, origin.y, origin.z, head.r, head.g, head.b, head.a, 0.5f, 0.5f, 0.5f, 1f, 1f, 1f, 1f, 5f, maxDistance, duration
+        };
 
         /// <summary>Changes one line of the config file, as a player editing it by hand.</summary>
         public static void Edit(string key, string value) =>
@@ -78,6 +128,7 @@ namespace RepoTerrainScanner.Tests
         {
             Console.SetOut(_console);
             Directory.SetCurrentDirectory(_cwd);
+            Directory.Delete(_dir, true);
         }
     }
 }
