@@ -54,7 +54,7 @@ namespace RepoTerrainScanner.Tests
             if (settings.Length > 0)
             {
                 StartPlugin();
-                foreach (string setting in settings) Edit(setting.Split(" = ")[0], setting.Split(" = ")[1]);
+                foreach (string[] pair in settings.Select(s => s.Split(" = "))) Edit(pair[0], pair[1]);
                 EngineHost.Reset();
             }
             StartPlugin();
