@@ -327,7 +327,7 @@ namespace RepoTerrainScanner
                         // Refreshed on every trigger because the proxy moves with the avatar.
                         proxy.pgo.centerPoint = proxy.transform.position;
 
-                        ValuableDiscoverCustom dv = proxy.GetComponent<ValuableDiscoverCustom>();
+                        ValuableDiscoverCustom dv = proxy.GetComponentInChildren<ValuableDiscoverCustom>();
                         if (dv == null)
                         {
                             GameObject dvObj = new GameObject("ScannerPlayerCustomDiscover");
