@@ -1,13 +1,6 @@
-using System.Reflection.Emit;
-using BepInEx;
 using BepInEx.Configuration;
-using Photon.Pun;
-using Photon.Realtime;
-using HarmonyLib;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.InputSystem;
-using UnityEngine.Rendering;
 
 namespace RepoTerrainScanner
 {

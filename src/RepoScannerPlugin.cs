@@ -1,16 +1,8 @@
-using System;
 using System.IO;
 using System.Reflection;
-using System.Reflection.Emit;
 using BepInEx;
-using BepInEx.Configuration;
-using Photon.Pun;
-using Photon.Realtime;
-using HarmonyLib;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.InputSystem;
-using UnityEngine.Rendering;
 
 namespace RepoTerrainScanner
 {

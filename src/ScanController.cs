@@ -7,7 +7,6 @@ using Photon.Pun;
 using Photon.Realtime;
 using ExitGames.Client.Photon;
 using System.Reflection;
-using BepInEx;
 using HarmonyLib;
 
 namespace RepoTerrainScanner

@@ -1,10 +1,6 @@
-using BepInEx;
-using BepInEx.Configuration;
 using HarmonyLib;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using System.Collections.Generic;
-using Photon.Pun;
 
 namespace RepoTerrainScanner
 {
