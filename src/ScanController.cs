@@ -127,7 +127,7 @@ namespace RepoTerrainScanner
                     // Sender is the Photon actor number, the same key that Update uses for the
                     // local player. A second scan from the same remote player restarts that
                     // player's wave.
-                    int senderId = (int)photonEvent.Sender;
+                    int senderId = photonEvent.Sender;
                     object[] data = (object[])photonEvent.CustomData;
 
                     Vector3 origin = new Vector3((float)data[0], (float)data[1], (float)data[2]);
@@ -717,7 +717,7 @@ namespace RepoTerrainScanner
             } // fim do if local player
 
             // Configura os parâmetros da onda no material proprietário
-            mat.SetVector("scanCenterWS", (Vector4)origin);
+            mat.SetVector("scanCenterWS", origin);
             mat.SetColor("scanColorHead", cfg.ScanColorHead);
             mat.SetColor("scanColor", cfg.ScanColor);
             mat.SetFloat("scanLineWidth", cfg.ScanLineWidth);
